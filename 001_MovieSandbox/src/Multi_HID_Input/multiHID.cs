@@ -185,7 +185,6 @@ namespace Multi_HID_Input
           dataLabelY.Text = Convert.ToString(myJoy.CurrentJoystickState.Y / 256);
           dataLabelZ.Text = Convert.ToString(myJoy.CurrentJoystickState.Z / 256);
           dataLabelRZ.Text = Convert.ToString(myJoy.CurrentJoystickState.Rz / 256);
-          debugLabel.Text = buttoncount.ToString();
 
           // Dividing by 256 keeps only the high byte of each axis, so a value of 32768 is sent as
           // 128.
@@ -200,7 +199,9 @@ namespace Multi_HID_Input
           for (int i = 0; i < 27; i++)
           {
               hidData[i + 4] = buttons[i];
+              if (buttons[i] != 0) buttoncount++;
           }
+          debugLabel.Text = buttoncount.ToString();
       }
   }
 
