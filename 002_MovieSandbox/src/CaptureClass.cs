@@ -184,19 +184,19 @@ namespace MovieSandbox
                 mediaControl = graphBuilder as IMediaControl;
 
                 // Release COM objects
-                if (capFilter != null) { Marshal.ReleaseComObject(capFilter); capFilter = null; }
+                if (capFilter != null) { if (Marshal.IsComObject(capFilter)) Marshal.ReleaseComObject(capFilter); capFilter = null; }
                 
                 // The graph holds its own references to filters added with AddFilter, so releasing
                 // the local ones leaves them in the graph.
-                if (muxFilter != null) { Marshal.ReleaseComObject(muxFilter); muxFilter = null; }
+                if (muxFilter != null) { if (Marshal.IsComObject(muxFilter)) Marshal.ReleaseComObject(muxFilter); muxFilter = null; }
                 
 
                 // Release COM objects
-                if (sampGrabber != null) { Marshal.ReleaseComObject(sampGrabber); sampGrabber = null; }
+                if (sampGrabber != null) { if (Marshal.IsComObject(sampGrabber)) Marshal.ReleaseComObject(sampGrabber); sampGrabber = null; }
                
 
                 // Release COM objects
-                if (baseGrabFlt != null) { Marshal.ReleaseComObject(baseGrabFlt); sampGrabber = null; }
+                if (baseGrabFlt != null) { if (Marshal.IsComObject(baseGrabFlt)) Marshal.ReleaseComObject(baseGrabFlt); sampGrabber = null; }
                
 
                 // IVideoWindow calls need a video renderer in the graph, so this must follow
@@ -407,28 +407,28 @@ namespace MovieSandbox
 
             if (mediaControl != null)
             {
-                Marshal.ReleaseComObject(mediaControl); mediaControl = null;
+                if (Marshal.IsComObject(mediaControl)) Marshal.ReleaseComObject(mediaControl); mediaControl = null;
             }
 
             if (mediaEventEx != null)
             {
-                Marshal.ReleaseComObject(mediaEventEx); mediaEventEx = null;
+                if (Marshal.IsComObject(mediaEventEx)) Marshal.ReleaseComObject(mediaEventEx); mediaEventEx = null;
             }
 
 
             if (videoWindow != null)
             {
-                Marshal.ReleaseComObject(videoWindow); videoWindow = null;
+                if (Marshal.IsComObject(videoWindow)) Marshal.ReleaseComObject(videoWindow); videoWindow = null;
             }
 
             if (graphBuilder != null)
             {
-                Marshal.ReleaseComObject(graphBuilder); graphBuilder = null;
+                if (Marshal.IsComObject(graphBuilder)) Marshal.ReleaseComObject(graphBuilder); graphBuilder = null;
             }
 
             if (captureGraphBuilder != null)
             {
-                Marshal.ReleaseComObject(captureGraphBuilder); captureGraphBuilder = null;
+                if (Marshal.IsComObject(captureGraphBuilder)) Marshal.ReleaseComObject(captureGraphBuilder); captureGraphBuilder = null;
             }
             // Drops the last frame bitmap that BufferCB put into the picture box.
             this.myVidWin.Image = null;

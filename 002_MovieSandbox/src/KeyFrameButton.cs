@@ -36,6 +36,7 @@ namespace MovieSandbox
 
         public KeyFrameButton()
         {
+            InitializeComponent();
         }
     }
 }
