@@ -132,7 +132,8 @@ namespace DirectShowLib
             {
                 writer = new BinaryWriter(File.Create(file));
                 frameOffsets.Clear();
-                WriteHeaders();
+                // The sizes are written when the file is finished.
+                WriteHeaders(0, 4);
             }
             byte[] frame = new byte[length];
             Marshal.Copy(buffer, frame, 0, length);
@@ -157,21 +158,17 @@ namespace DirectShowLib
             }
             int fileEnd = (int)writer.BaseStream.Position;
             writer.Seek(0, SeekOrigin.Begin);
-            WriteHeaders();
-            writer.Seek(4, SeekOrigin.Begin);
-            writer.Write(fileEnd - 8);
-            writer.Seek(MoviData - 8, SeekOrigin.Begin);
-            writer.Write(moviEnd - MoviData + 4);
+            WriteHeaders(fileEnd - 8, moviEnd - MoviData + 4);
             writer.Close();
             writer = null;
         }
 
-        private void WriteHeaders()
+        private void WriteHeaders(int riffSize, int moviSize)
         {
             int microSeconds = (int)Math.Round(format.FrameTime * 1000000);
             int frames = frameOffsets.Count;
             int length = format.FrameLength;
-            Chunk("RIFF", 0);
+            Chunk("RIFF", riffSize);
             Fourcc("AVI ");
             Chunk("LIST", 192);
             Fourcc("hdrl");
@@ -185,7 +182,7 @@ namespace DirectShowLib
             Ints(0, 0, 0, microSeconds, 1000000, 0, frames, length, -1, 0, 0, format.Width | format.Height << 16);
             Chunk("strf", 40);
             Ints(40, format.Width, format.Height, 1 | 24 << 16, 0, length, 0, 0, 0, 0);
-            Chunk("LIST", 4);
+            Chunk("LIST", moviSize);
             Fourcc("movi");
         }
 
