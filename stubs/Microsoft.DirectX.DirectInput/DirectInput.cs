@@ -148,6 +148,11 @@ namespace Microsoft.DirectX.DirectInput
             acquired = true;
         }
 
+        public void Unacquire()
+        {
+            acquired = false;
+        }
+
         /// <summary>Stands in for the system's game controller panel: shows the device's state.</summary>
         public void RunControlPanel()
         {

@@ -92,7 +92,9 @@ namespace Multi_HID_Input
         }
         DeviceInstance di = (DeviceInstance)myList.Current;
         Guid deviceGuid = di.InstanceGuid;
+        if (myJoy != null) myJoy.Unacquire();
         myJoy = new Device(deviceGuid);
+        bWii = false;
         // Only this product id is handled as a Wiimote; every other device is acquired through
         // DirectInput.
         if (myJoy.Properties.VendorIdentityProductId == 50726270)
@@ -213,10 +215,10 @@ namespace Multi_HID_Input
       debugLabel.Text = "A:" + Convert.ToString(Convert.ToInt16(ws.ButtonState.A)) + " B:" + Convert.ToString(Convert.ToInt16(ws.ButtonState.B)) + " 1:" + Convert.ToString(Convert.ToInt16(ws.ButtonState.One)) + " 2:" + Convert.ToString(Convert.ToInt16(ws.ButtonState.Two));
 
       // This maps acceleration onto a byte centred at 128. For example, 0 becomes 128, -1.0
-      // becomes 0, and 1.0 would reach 256, so it is clamped to 255.
+      // becomes 0, and 1.0 would reach 256, so it is clamped to 255; below -1.0 it is held at 0.
       if ((128 + ws.AccelState.X * 128) < 256)
       {
-          hidData[0] = (byte)(128 + ws.AccelState.X * 128);
+          hidData[0] = (byte)Math.Max(0, 128 + ws.AccelState.X * 128);
       }
       else
       {
@@ -225,7 +227,7 @@ namespace Multi_HID_Input
 
       if ((128 + ws.AccelState.Y * 128) < 256)
       {
-          hidData[1] = (byte)(128 + ws.AccelState.Y * 128);
+          hidData[1] = (byte)Math.Max(0, 128 + ws.AccelState.Y * 128);
       }
       else
       {
@@ -234,7 +236,7 @@ namespace Multi_HID_Input
 
       if ((128 + ws.AccelState.Z * 128) < 256)
       {
-          hidData[2] = (byte)(128 + ws.AccelState.Z * 128);
+          hidData[2] = (byte)Math.Max(0, 128 + ws.AccelState.Z * 128);
       }
       else
       {
@@ -273,7 +275,7 @@ namespace Multi_HID_Input
 
     private void InitUdp()
     {
-
+        if (myUdp != null) myUdp.Close();
         myUdp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         IPAddress send_to_address = IPAddress.Parse(ipTextBox.Text);
         // Each channel gets its own port, so channels 1 to 9 send to ports 31841 to 31849.
@@ -335,6 +337,8 @@ namespace Multi_HID_Input
    {
     components.Dispose();
     }
+   if (myUdp != null) myUdp.Close();
+   if (myJoy != null) myJoy.Unacquire();
   }
   base.Dispose(disposing);
  } // end dispose
