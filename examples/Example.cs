@@ -81,11 +81,7 @@ namespace MovieSandboxExample
             {
                 graphics.Clear(Color.White);
             }
-            // BufferCB holds this lock while it marks a frame.
-            lock (simple)
-            {
-                simple.CopyToTarget(target);
-            }
+            simple.CopyToTarget(target);
             Image shown = marks.Image;
             marks.Image = target;
             shown?.Dispose();

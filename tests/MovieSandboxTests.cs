@@ -12,14 +12,14 @@ public class MovieSandboxTests
     private static readonly Color Orange = Color.FromArgb(200, 100, 50);
     private static readonly Color Navy = Color.FromArgb(10, 20, 30);
 
-    /// <summary>One video input device a colour, each a single-colour image 16 by 8.</summary>
+    /// <summary>One video input device a colour, each a single-colour image 18 by 8: rows of 54 bytes, padded.</summary>
     private static void Devices(params Color[] colours)
     {
         string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Directory.CreateDirectory(folder);
         for (int i = 0; i < colours.Length; i++)
         {
-            using (Bitmap image = new Bitmap(16, 8))
+            using (Bitmap image = new Bitmap(18, 8))
             using (Graphics graphics = Graphics.FromImage(image))
             {
                 graphics.Clear(colours[i]);
@@ -54,7 +54,7 @@ public class MovieSandboxTests
             window.capLink.CaptureVideo(1, null, true, false);
             PictureBox renderer = (PictureBox)window.Controls[0];
             Ui.Pump(() => renderer.Image != null);
-            Assert.Equal(Navy.ToArgb(), ((Bitmap)renderer.Image).GetPixel(15, 7).ToArgb());
+            Assert.Equal(Navy.ToArgb(), ((Bitmap)renderer.Image).GetPixel(17, 7).ToArgb());
             Assert.Equal(window.ClientSize, renderer.Size);
 
             window.CloseInterfaces();
@@ -87,7 +87,7 @@ public class MovieSandboxTests
             window.capLink.play();
             Ui.Pump(() => window.Image != null);
             Bitmap frame = (Bitmap)window.Image;
-            Assert.Equal(new Size(16, 8), frame.Size);
+            Assert.Equal(new Size(18, 8), frame.Size);
             Assert.Equal(Orange.ToArgb(), frame.GetPixel(0, 0).ToArgb());
 
             Ui.Pump(() => window.capLink.getCurrentTime() >= total);
@@ -98,8 +98,10 @@ public class MovieSandboxTests
             window.Image = null;
             window.capLink.play();
             Ui.Pump(() => window.Image != null);
-            Assert.NotNull(window.Image);
+            frame = (Bitmap)window.Image;
             window.CloseInterfaces();
+            // The frame shown outlives the graph's buffers, which it stops.
+            Assert.Equal(Orange.ToArgb(), frame.GetPixel(0, 0).ToArgb());
         }
     }
 
@@ -118,15 +120,14 @@ public class MovieSandboxTests
             simple.startCaptureVideoWindow(n);
             PictureBox renderer = (PictureBox)window.Controls[0];
             Ui.Pump(() => renderer.Image != null);
-            Bitmap target = new Bitmap(16, 8);
-            lock (simple)
-            {
-                simple.CopyToTarget(target);
-            }
-            bool marked = target.GetPixel(0, 0) == simple.myColor;
             // The renderer shows the bottom-up frame the right way up: its first pixel is bottom left.
-            Assert.Equal(marked, ((Bitmap)renderer.Image).GetPixel(0, 7).ToArgb() == simple.previewColor.ToArgb());
+            bool previewed = ((Bitmap)renderer.Image).GetPixel(0, 7).ToArgb() == simple.previewColor.ToArgb();
             window.CloseInterfaces();
+            // The marks of the last frame outlive the graph's buffers, which it stops.
+            Bitmap target = new Bitmap(18, 8);
+            simple.CopyToTarget(target);
+            bool marked = target.GetPixel(0, 0) == simple.myColor;
+            Assert.Equal(marked, previewed);
             return marked;
         }
     }
@@ -163,6 +164,8 @@ public class MovieSandboxTests
                 }
                 else
                 {
+                    // A stopped preview is released too.
+                    window.capLink.ChangePreviewState(false);
                     window.Dispose();
                 }
                 Assert.Equal(CaptureClass.PlayState.Stopped, window.capLink.currentState);

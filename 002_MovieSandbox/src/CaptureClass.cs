@@ -60,9 +60,21 @@ namespace MovieSandbox
             try
             {
                 // Row length is the stride from SaveSizeInfo. Any failure is swallowed, so the
-                // grabber always gets 0 back and streaming continues.
-                Bitmap source = new Bitmap(this.videoWidth, this.videoHeight, this.stride, PixelFormat.Format24bppRgb, pBuffer);
-                myVidWin.Image = (Image)source;
+                // grabber always gets 0 back and streaming continues. The buffer is the grabber's
+                // only during this call: cloning into another pixel format copies the pixels.
+                using (Bitmap frame = new Bitmap(this.videoWidth, this.videoHeight, this.stride, PixelFormat.Format24bppRgb, pBuffer))
+                {
+                    Bitmap source = frame.Clone(new Rectangle(0, 0, this.videoWidth, this.videoHeight), PixelFormat.Format32bppRgb);
+                    // The picture box is the UI thread's: the frame is shown there, and the one it
+                    // replaces disposed, unless CloseInterfaces has run meanwhile.
+                    myVidWin.BeginInvoke((MethodInvoker)delegate
+                    {
+                        if (graphBuilder == null) return;
+                        Image shown = myVidWin.Image;
+                        myVidWin.Image = (Image)source;
+                        if (shown != null) shown.Dispose();
+                    });
+                }
             }
             catch
             {
@@ -73,10 +85,9 @@ namespace MovieSandbox
 
         public void Dispose()
         {
-            // Interfaces are closed here only while currentState is Running. After
-            // ChangePreviewState(false) or CloseInterfaces the state is Stopped and nothing is
-            // released.
-            if (currentState == PlayState.Running)
+            // Interfaces are closed here while a graph is held, running or stopped by
+            // ChangePreviewState(false). After CloseInterfaces there is nothing left to release.
+            if (graphBuilder != null)
             {
                 CloseInterfaces();
             }
@@ -219,8 +230,7 @@ namespace MovieSandbox
                     DsError.ThrowExceptionForHR(hr);
                 }
 
-                // Set to Running even when the graph was only paused. Dispose uses this flag to
-                // decide whether to close.
+                // Set to Running even when the graph was only paused.
                 currentState = PlayState.Running;
 
             }
@@ -284,9 +294,9 @@ namespace MovieSandbox
             VideoInfoHeader videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(media.formatPtr, typeof(VideoInfoHeader));
             this.videoWidth = videoInfoHeader.BmiHeader.Width;
             this.videoHeight = videoInfoHeader.BmiHeader.Height;
-            // Bytes per row from width and bit depth. Example: width 640 at 24 bits gives 640 × 3
-            // = 1920.
-            this.stride = this.videoWidth * (videoInfoHeader.BmiHeader.BitCount / 8);
+            // Bytes per row from width and bit depth, padded to whole 4-byte words as DIB rows
+            // are. Example: width 640 at 24 bits gives 640 × 3 = 1920, width 18 gives 56.
+            this.stride = (this.videoWidth * (videoInfoHeader.BmiHeader.BitCount / 8) + 3) / 4 * 4;
 
             // GetConnectedMediaType allocates the format block, so it is freed here once width,
             // height and stride are copied.

@@ -88,7 +88,8 @@ namespace MovieSandbox
             lock (this)
             {
                 // source is replaced by each new frame, so CopyToTarget always sees the latest
-                // one.
+                // one. The marks are painted into the buffer, which then goes on to the preview.
+                if (source != null) source.Dispose();
                 source = new Bitmap(this.videoWidth, this.videoHeight, this.stride, PixelFormat.Format24bppRgb, pBuffer);
                 
                 // Every frame visits width × height pixels. Example: 640 × 480 gives 307,200
@@ -118,6 +119,11 @@ namespace MovieSandbox
 
                     }
                 }
+                // The buffer is the grabber's only during this call, so source keeps a copy:
+                // cloning into another pixel format copies the pixels.
+                Bitmap frame = source;
+                source = frame.Clone(new Rectangle(0, 0, videoWidth, videoHeight), PixelFormat.Format32bppRgb);
+                frame.Dispose();
             }
             return 0;
         }
@@ -128,15 +134,19 @@ namespace MovieSandbox
         /// </summary>
         public void CopyToTarget(Bitmap target)
         {
-            for (int x = 0; x < videoWidth; x++)
+            // BufferCB replaces source under the same lock.
+            lock (this)
             {
-                for (int y = 0; y < videoHeight; y++)
+                for (int x = 0; x < videoWidth; x++)
                 {
-                    Color pixel = source.GetPixel(x, y);
-                    // Only pixels exactly equal to previewColor count as marked.
-                    if (pixel == previewColor)
+                    for (int y = 0; y < videoHeight; y++)
                     {
-                        target.SetPixel(x, y, myColor);
+                        Color pixel = source.GetPixel(x, y);
+                        // Only pixels exactly equal to previewColor count as marked.
+                        if (pixel == previewColor)
+                        {
+                            target.SetPixel(x, y, myColor);
+                        }
                     }
                 }
             }
@@ -144,7 +154,8 @@ namespace MovieSandbox
 
         public void Dispose()
         {
-            if (currentState == PlayState.Running)
+            // Closes a graph held, running or not, as after a stopped preview or a failed capture.
+            if (graphBuilder != null)
             {
                 CloseInterfaces();
             }
@@ -227,7 +238,6 @@ namespace MovieSandbox
                     hr = mediaControl.Run();
                     DsError.ThrowExceptionForHR(hr);
                 
-                // Dispose closes the interfaces only when this is Running.
                 currentState = PlayState.Running;
 
             }
@@ -289,8 +299,9 @@ namespace MovieSandbox
             VideoInfoHeader videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(media.formatPtr, typeof(VideoInfoHeader));
             this.videoWidth = videoInfoHeader.BmiHeader.Width;
             this.videoHeight = videoInfoHeader.BmiHeader.Height;
-            // Example: width 640 at 24 bits gives a stride of 1920 bytes.
-            this.stride = this.videoWidth * (videoInfoHeader.BmiHeader.BitCount / 8);
+            // Rows are padded to whole 4-byte words, as DIB rows are. Example: width 640 at 24 bits
+            // gives a stride of 1920 bytes, width 18 gives 56.
+            this.stride = (this.videoWidth * (videoInfoHeader.BmiHeader.BitCount / 8) + 3) / 4 * 4;
 
             // GetConnectedMediaType allocated the format block, so it is freed here.
             DsUtils.FreeAMMediaType(media);

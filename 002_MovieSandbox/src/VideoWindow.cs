@@ -47,7 +47,7 @@ namespace MovieSandbox
         }
 
         /// <summary>
-        /// Both capture objects close their graphs here only if they are Running.
+        /// Both capture objects close the graphs they still hold here, running or stopped.
         /// </summary>
         protected override void Dispose(bool disposing)
         {

@@ -94,10 +94,9 @@ namespace DirectShowLib
                 stream.Position = frameOffsets[index];
                 stream.Read(frame, 0, frame.Length);
             }
-            int row = Width * 3;
             for (int y = 0; y < Height; y++)
             {
-                Marshal.Copy(frame, y * row, buffer + (topDown ? Height - 1 - y : y) * row, row);
+                Marshal.Copy(frame, y * Stride, buffer + (topDown ? Height - 1 - y : y) * Stride, Stride);
             }
         }
     }

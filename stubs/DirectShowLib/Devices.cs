@@ -67,7 +67,10 @@ namespace DirectShowLib
         /// <summary>Seconds in all; 0 for a live device.</summary>
         public double Duration;
 
-        public int FrameLength => Width * Height * 3;
+        /// <summary>Bytes a row: 24-bit rows are padded to whole 4-byte words, as in a DIB.</summary>
+        public int Stride => (Width * 3 + 3) / 4 * 4;
+
+        public int FrameLength => Stride * Height;
 
         /// <summary>Writes the frame shown at the time into the buffer, as bottom-up 24-bit rows.</summary>
         public abstract void ReadFrame(double time, IntPtr buffer);
@@ -81,8 +84,7 @@ namespace DirectShowLib
         {
             using (Bitmap image = new Bitmap(file))
             {
-                // Frame widths are multiples of 4, so that a row of 24-bit pixels is whole words.
-                Width = image.Width / 4 * 4;
+                Width = image.Width;
                 Height = image.Height;
                 frame = new byte[FrameLength];
                 for (int y = 0; y < Height; y++)
@@ -90,7 +92,7 @@ namespace DirectShowLib
                     for (int x = 0; x < Width; x++)
                     {
                         Color pixel = image.GetPixel(x, y);
-                        int i = ((Height - 1 - y) * Width + x) * 3;
+                        int i = (Height - 1 - y) * Stride + x * 3;
                         frame[i] = pixel.B;
                         frame[i + 1] = pixel.G;
                         frame[i + 2] = pixel.R;

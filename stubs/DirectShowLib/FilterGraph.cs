@@ -30,18 +30,6 @@ namespace DirectShowLib
         private double position;
         private bool complete;
 
-        /// <summary>
-        /// Frame buffers stay allocated until the graph is released, as a sample grabber's
-        /// callback may keep a bitmap over the last one.
-        /// </summary>
-        ~FilterGraph()
-        {
-            foreach (Branch branch in branches)
-            {
-                Marshal.FreeHGlobal(branch.Buffer);
-            }
-        }
-
         private SourceFilter Source => branches.Count > 0 ? branches[0].Source : null;
 
         public int AddFilter(IBaseFilter pFilter, string pName)
@@ -75,9 +63,7 @@ namespace DirectShowLib
             {
                 filter.Connect(source);
             }
-            // Room for 4 bytes a pixel: Mono's libgdiplus reads a 24-bit bitmap over a caller's
-            // buffer at 4 bytes a pixel.
-            branches.Add(new Branch { Source = source, Filters = chain, Buffer = Marshal.AllocHGlobal(source.Width * source.Height * 4) });
+            branches.Add(new Branch { Source = source, Filters = chain });
         }
 
         public int Run()
@@ -95,6 +81,13 @@ namespace DirectShowLib
             state = next;
             if (streaming == null)
             {
+                // Frame buffers are committed when the graph starts, as an allocator's are. Room
+                // for 4 bytes a pixel: Mono's libgdiplus reads a 24-bit bitmap over a caller's
+                // buffer at 4 bytes a pixel.
+                foreach (Branch branch in branches)
+                {
+                    branch.Buffer = Marshal.AllocHGlobal(branch.Source.FrameLength + branch.Source.Width * 4);
+                }
                 streaming = new Thread(Stream) { IsBackground = true };
                 streaming.Start();
             }
@@ -111,6 +104,11 @@ namespace DirectShowLib
                 foreach (IFrameFilter filter in branches.SelectMany(branch => branch.Filters))
                 {
                     filter.Stop();
+                }
+                // And freed when it stops: a frame's buffer is valid only while its callback runs.
+                foreach (Branch branch in branches)
+                {
+                    Marshal.FreeHGlobal(branch.Buffer);
                 }
             }
             return HResult.S_OK;

@@ -102,7 +102,7 @@ namespace DirectShowLib
             {
                 for (int x = 0; x < format.Width; x++)
                 {
-                    int i = ((format.Height - 1 - y) * format.Width + x) * 3;
+                    int i = (format.Height - 1 - y) * format.Stride + x * 3;
                     pixels[y * format.Width + x] = unchecked((int)0xff000000) | frame[i + 2] << 16 | frame[i + 1] << 8 | frame[i];
                 }
             }
