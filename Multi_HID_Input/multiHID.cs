@@ -222,7 +222,7 @@ namespace Multi_HID_Input
       }
       else
       {
-          hidData[0] = (byte)255;
+          hidData[0] = 255;
       }
 
       if ((128 + ws.AccelState.Y * 128) < 256)
@@ -231,7 +231,7 @@ namespace Multi_HID_Input
       }
       else
       {
-          hidData[1] = (byte)255;
+          hidData[1] = 255;
       }
 
       if ((128 + ws.AccelState.Z * 128) < 256)
@@ -240,7 +240,7 @@ namespace Multi_HID_Input
       }
       else
       {
-          hidData[2] = (byte)255;
+          hidData[2] = 255;
       }
 
       // Buttons A, B, One and Two are sent as 0 or 1 in bytes 3 to 6.
