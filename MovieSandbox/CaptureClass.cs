@@ -34,11 +34,11 @@ namespace MovieSandbox
         private int videoHeight = 0;
         private int stride = 0;
 
-        [DllImport("Kernel32.dll", CharSet = CharSet.None, ExactSpelling = false, EntryPoint = "RtlMoveMemory")]
+        [DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
         private static extern void CopyMemory(
         IntPtr Destination,
         IntPtr Source,
-        [MarshalAs(System.Runtime.InteropServices.UnmanagedType.U4)] UInt32 Length);
+        [MarshalAs(UnmanagedType.U4)] UInt32 Length);
 
         public CaptureClass(VideoWindow VidWin)
         {
@@ -71,7 +71,7 @@ namespace MovieSandbox
                     {
                         if (graphBuilder == null) return;
                         Image shown = myVidWin.Image;
-                        myVidWin.Image = (Image)source;
+                        myVidWin.Image = source;
                         if (shown != null) shown.Dispose();
                     });
                 }
