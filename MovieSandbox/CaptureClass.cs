@@ -207,7 +207,7 @@ namespace MovieSandbox
                
 
                 // Release COM objects
-                if (baseGrabFlt != null) { if (Marshal.IsComObject(baseGrabFlt)) Marshal.ReleaseComObject(baseGrabFlt); sampGrabber = null; }
+                if (baseGrabFlt != null) { if (Marshal.IsComObject(baseGrabFlt)) Marshal.ReleaseComObject(baseGrabFlt); baseGrabFlt = null; }
                
 
                 // IVideoWindow calls need a video renderer in the graph, so this must follow
@@ -557,10 +557,10 @@ namespace MovieSandbox
 
         public double getCurrentTime()
         {
-            double dur;
+            double pos;
             IMediaPosition posFilter = graphBuilder as IMediaPosition;
-            posFilter.get_CurrentPosition(out dur);
-            return dur;
+            posFilter.get_CurrentPosition(out pos);
+            return pos;
         }
 
         public void pause()

@@ -227,7 +227,7 @@ namespace MovieSandbox
                 // Release COM objects
                 if (sampGrabber != null) { if (Marshal.IsComObject(sampGrabber)) Marshal.ReleaseComObject(sampGrabber); sampGrabber = null; }
                 // Release COM objects
-                if (baseGrabFlt != null) { if (Marshal.IsComObject(baseGrabFlt)) Marshal.ReleaseComObject(baseGrabFlt); sampGrabber = null; }
+                if (baseGrabFlt != null) { if (Marshal.IsComObject(baseGrabFlt)) Marshal.ReleaseComObject(baseGrabFlt); baseGrabFlt = null; }
 
               
 
